@@ -226,10 +226,9 @@ namespace isp
 			// zpracujeme jednotlive radky
 			for (int i = startPos; i < pInput.Count; i++)
 			{
-				// The loop stops at a line starting with "******", and the last line of the file
-				// is never read as an employee even without that marker; rows past a "******" line
-				// are still processed, since there is no break.
-				if ((pInput[i].IndexOf("******")!=0) && (i < pInput.Count-1))
+				// The loop stops at a line starting with "******"; without that marker every row
+				// to the end of the file is read as an employee.
+				if (pInput[i].IndexOf("******")!=0)
 				{
 					System.String[] employee = pInput[i].Split('|');
 					// Each employee row must split into exactly 58 fields; the error reports a
@@ -303,6 +302,10 @@ namespace isp
 					zamestnanec.AppendChild(AddNode("AA0690",employee[57]));
 
 					Node.AppendChild(zamestnanec);
+				}
+				else
+				{
+					break;
 				}
 			}
 		}

@@ -77,6 +77,18 @@ namespace isp.Tests
 			Assert.Equal("00123", (string)employees[0].Element(ns + "AA0013"));
 			Assert.Equal("Šťastná", (string)employees[1].Element(ns + "AA0231"));
 			Assert.Equal("57", (string)employees[1].Element(ns + "AA0690"));
+
+			// Rows past the "******" marker are no employees; without the marker the last row is one.
+			string[] lines = File.ReadAllLines(sample, win1250);
+			string dir = TempDir();
+			File.WriteAllLines(Path.Combine(dir, "za.txt"), lines.Concat(new[] { "konec", "" }), win1250);
+			File.WriteAllLines(Path.Combine(dir, "bez.txt"), lines.Take(lines.Length - 1), win1250);
+			foreach (string name in new[] { "za", "bez" })
+			{
+				Run(Path.Combine(dir, name + ".txt"), Path.Combine(dir, name));
+				XElement list = XDocument.Load(Path.Combine(dir, name, "isp.xml")).Root.Element(ns + "zamestnavatel");
+				Assert.Equal(2, list.Elements(ns + "zamestnanec").Count());
+			}
 		}
 
 		[Fact]
