@@ -160,26 +160,26 @@ namespace isp
 		{
 			Console.WriteLine("Zpracovává se zaměstnavatel...");
 			// zaznam zamestnavatele -> radek za oddelovacem -------
-			int headerPos = -1;
+			int companyPos = -1;
 			for (int i = 0; i < pInput.Count; i++)
 			{
 				// Only a line beginning with "-------" counts as the separator; the first such
 				// line wins, and the employer record is the line right after it.
 				if (pInput[i].IndexOf("-------") == 0)
 				{
-					headerPos = i;
+					companyPos = i;
 					break;
 				}
 			}
-			if (headerPos == -1)
+			if (companyPos == -1)
 			{
 				throw new Exception("Nebyl nalezen zaměstnavatel.");
 			}
 			// If the separator is the last line, this index runs past the collection and the
 			// lookup throws instead of the "not found" message.
-			headerPos++;
+			companyPos++;
 
-			System.String[] company = pInput[headerPos].Split('|');
+			System.String[] company = pInput[companyPos].Split('|');
 			// The employer record must have exactly 11 fields; a different count stops the
 			// conversion.
 			if (company.Length!= 11)
